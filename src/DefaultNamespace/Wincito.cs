@@ -133,7 +133,7 @@ namespace DefaultNamespace
 						// "calc:".
 						plugin = file.Substring(0, pos);
 					}
-					pos = plugin.LastIndexOf('\\');
+					pos = plugin.LastIndexOfAny(new char[]{'\\', '/'});
 					if(pos!=-1) {
 						plugin = plugin.Substring(pos+1);
 					}
