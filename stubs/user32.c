@@ -34,6 +34,7 @@ static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static struct { int wparam; KBDLLHOOKSTRUCT key; } queue[QUEUE];
 static int queued;
 static uint32_t invoker;
+static MonoDomain *domain;
 
 static int vk_of_keysym(KeySym sym)
 {
@@ -114,7 +115,7 @@ static int post(void)
  * would keep Mono from suspending it, and so hang its garbage collector and its exit. */
 static void *poster(void *unused)
 {
-	MonoThread *thread = mono_thread_attach(mono_get_root_domain());
+	MonoThread *thread = mono_thread_attach(domain);
 	if (!post()) {
 		pthread_mutex_lock(&lock);
 		queued = 0;
@@ -167,6 +168,7 @@ int SetWindowsHookExA(int idHook, HOOKPROC lpfn, int hmod, int dwThreadId)
 			return 0;
 		pthread_detach(thread);
 	}
+	domain = mono_domain_get();
 	proc = lpfn;
 	return 1;
 }
