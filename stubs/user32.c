@@ -10,6 +10,7 @@
  */
 #include <pthread.h>
 #include <stdint.h>
+#include <string.h>
 #include <X11/Xlib.h>
 #include <X11/XKBlib.h>
 #include <X11/keysym.h>
@@ -31,7 +32,7 @@ static Display *control, *state;
 static XRecordContext context;
 static int vk_of_keycode[256];
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
-static struct { int wparam; KBDLLHOOKSTRUCT key; } queue[QUEUE];
+static struct event { int wparam; KBDLLHOOKSTRUCT key; } queue[QUEUE];
 static int queued;
 static uint32_t invoker;
 static MonoDomain *domain;
@@ -67,17 +68,14 @@ static MonoMethod *method(MonoImage *image, const char *name)
 /* Runs on the form's thread, through Control.BeginInvoke: calls the procedure for the queued keys. */
 static void dispatch(void)
 {
-	KBDLLHOOKSTRUCT keys[QUEUE];
-	int wparams[QUEUE], count;
+	struct event events[QUEUE];
+	int count;
 	pthread_mutex_lock(&lock);
-	for (count = 0; count < queued; count++) {
-		wparams[count] = queue[count].wparam;
-		keys[count] = queue[count].key;
-	}
+	memcpy(events, queue, (count = queued) * sizeof events[0]);
 	queued = 0;
 	pthread_mutex_unlock(&lock);
 	for (int i = 0; i < count && proc; i++)
-		proc(HC_ACTION, wparams[i], &keys[i]);
+		proc(HC_ACTION, events[i].wparam, &events[i].key);
 }
 
 /* Application.OpenForms[0].BeginInvoke(new MethodInvoker(dispatch)); false when there is no form. */

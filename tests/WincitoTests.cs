@@ -139,6 +139,13 @@ public class WincitoTests : IDisposable
     return Application.OpenForms.OfType<T>().Single();
   }
 
+  static void Add(ConfigForm cf, string shortcut, string command)
+  {
+    Find<TextBox>(cf, "txtShortcut").Text = shortcut;
+    Find<TextBox>(cf, "txtCommand").Text = command;
+    Find<Button>(cf, "btnAdd").PerformClick();
+  }
+
   static string[] Suggestions(Wincito w)
   {
     return Box(w).AutoCompleteCustomSource.Cast<string>().OrderBy(s => s).ToArray();
@@ -275,9 +282,7 @@ public class WincitoTests : IDisposable
     ConfigForm cf = Dialog<ConfigForm>(w, 0);
     foreach (string[] entry in new[] { new[] { " ", "/bin/x" }, new[] { "x", " " }, new[] { "run", "/bin/x" }, new[] { "x:", "/bin/x" } })
     {
-      Find<TextBox>(cf, "txtShortcut").Text = entry[0];
-      Find<TextBox>(cf, "txtCommand").Text = entry[1];
-      Assert.Single(Boxes(() => Find<Button>(cf, "btnAdd").PerformClick()));
+      Assert.Single(Boxes(() => Add(cf, entry[0], entry[1])));
     }
     Assert.Single(Find<ListView>(cf, "tblShortcuts").Items);
   }
@@ -291,17 +296,13 @@ public class WincitoTests : IDisposable
     Assert.Single(Boxes(() => Find<Button>(cf, "btnRemove").PerformClick()));
     table.Items[0].Selected = true;
     Find<Button>(cf, "btnRemove").PerformClick();
-    Find<TextBox>(cf, "txtShortcut").Text = "new one";
-    Find<TextBox>(cf, "txtCommand").Text = "/bin/new";
-    Find<Button>(cf, "btnAdd").PerformClick();
+    Add(cf, "new one", "/bin/new");
     Assert.Equal(new[] { "Information" }, Boxes(() => Find<Button>(cf, "btnSave").PerformClick()));
     Assert.Equal("run=/bin/true\nnew one=/bin/new\n", File.ReadAllText(Dir + "/shortcuts.cito"));
     Assert.Equal(new[] { "calc:", "new", "run" }, Menu(w, 0).MenuItems.Cast<MenuItem>().Select(m => m.Text));
 
     cf = Dialog<ConfigForm>(w, 0);
-    Find<TextBox>(cf, "txtShortcut").Text = "zzz";
-    Find<TextBox>(cf, "txtCommand").Text = "/bin/z";
-    Find<Button>(cf, "btnAdd").PerformClick();
+    Add(cf, "zzz", "/bin/z");
     Find<Button>(cf, "btnCancel").PerformClick();
     cf = Dialog<ConfigForm>(w, 0);
     Assert.Empty(Boxes(() => Find<Button>(cf, "btnSave").PerformClick()));
