@@ -22,6 +22,7 @@
 #define HC_ACTION 0
 #define WM_KEYDOWN 0x100
 #define WM_KEYUP 0x101
+#define WM_SYSKEYDOWN 0x104
 #define QUEUE 64
 
 typedef struct { int vkCode, scanCode, flags, time, dwExtraInfo; } KBDLLHOOKSTRUCT;
@@ -33,7 +34,7 @@ static XRecordContext context;
 static int vk_of_keycode[256];
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static struct event { int wparam; KBDLLHOOKSTRUCT key; } queue[QUEUE];
-static int queued;
+static int queued, alt, ctrl;
 static uint32_t invoker;
 static MonoDomain *domain;
 
@@ -126,12 +127,17 @@ static void *poster(void *unused)
 static void record(XPointer unused, XRecordInterceptData *data)
 {
 	if (data->category == XRecordFromServer && proc) {
-		int keycode = data->data[1], posted = 1;
+		int keycode = data->data[1], posted = 1, vk = vk_of_keycode[keycode];
+		int down = (data->data[0] & 0x7f) == KeyPress, is_alt = vk == 164 || vk == 165;
+		/* As on Windows, Alt and the keys pressed while it is held come as WM_SYSKEY*, unless Ctrl is down. */
+		int sys = (alt || is_alt) && !ctrl;
 		pthread_t thread;
+		alt = is_alt ? down : alt;
+		ctrl = vk == 162 || vk == 163 ? down : ctrl;
 		pthread_mutex_lock(&lock);
 		if (queued < QUEUE) {
-			queue[queued].wparam = (data->data[0] & 0x7f) == KeyPress ? WM_KEYDOWN : WM_KEYUP;
-			queue[queued].key = (KBDLLHOOKSTRUCT) {vk_of_keycode[keycode], keycode, 0, data->server_time, 0};
+			queue[queued].wparam = (down ? WM_KEYDOWN : WM_KEYUP) + (sys ? WM_SYSKEYDOWN - WM_KEYDOWN : 0);
+			queue[queued].key = (KBDLLHOOKSTRUCT) {vk, keycode, 0, data->server_time, 0};
 			posted = queued++ > 0;
 		}
 		pthread_mutex_unlock(&lock);
@@ -171,7 +177,7 @@ int SetWindowsHookExA(int idHook, HOOKPROC lpfn, int hmod, int dwThreadId)
 	return 1;
 }
 
-int CallNextHookEx(int hHook, int ncode, int wParam, KBDLLHOOKSTRUCT lParam)
+int CallNextHookEx(int hHook, int ncode, int wParam, KBDLLHOOKSTRUCT *lParam)
 {
 	return 0;
 }

@@ -180,7 +180,7 @@ public class WincitoTests : IDisposable
   }
 
   [Fact]
-  public void HotKey_TwiceWithinASecondOpensTheBox_OnceDoesNot_EscapeHides()
+  public void HotKey_TwiceWithinASecondOpensTheBox_OnceDoesNot_EscapeHides_AltOnceOpensInSingleMode()
   {
     Wincito w = Start("");
     Raise(Box(w), "OnKeyDown", Keys.Escape);
@@ -188,6 +188,11 @@ public class WincitoTests : IDisposable
     Xdotool("key Caps_Lock");
     Assert.False(Pump(() => w.Visible, 1500));
     Xdotool("key Caps_Lock Caps_Lock");
+    Assert.True(Pump(() => w.Visible, 3000));
+    w = Start("", Defaults.Replace("hitTwice=true\nhotKey=20", "hitTwice=false\nhotKey=18"));
+    Raise(Box(w), "OnKeyDown", Keys.Escape);
+    Assert.False(w.Visible);
+    Xdotool("key Alt_L");
     Assert.True(Pump(() => w.Visible, 3000));
   }
 
@@ -216,7 +221,7 @@ public class WincitoTests : IDisposable
   }
 
   [Fact]
-  public void CommandSplitting_ColonBeforeSeparatorMakesPlugin_ShortcutCutAtLastSeparator()
+  public void CommandSplitting_ColonBeforeSeparatorMakesPlugin_ShortcutCutAtFirstSeparator()
   {
     Wincito w = Start("");
     MethodInfo extract = typeof(Wincito).GetMethod("extractCommand", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -224,7 +229,7 @@ public class WincitoTests : IDisposable
     Assert.False(w.isPluginCommand("notes - C:\\a.txt"));
     Assert.Equal("calc:", extract.Invoke(w, new object[] { "calc: 1 - 2" }));
     Assert.Equal("notes", extract.Invoke(w, new object[] { "notes - C:\\a.txt" }));
-    Assert.Equal("a - b", extract.Invoke(w, new object[] { "a - b - /bin/x" }));
+    Assert.Equal("a", extract.Invoke(w, new object[] { "a - /bin/x - y" }));
   }
 
   [Fact]

@@ -99,7 +99,8 @@ namespace DefaultNamespace
       openFileDlg.CheckFileExists = false;
       openFileDlg.Multiselect = false;
       openFileDlg.Title = "Select program for shortcut " + txtShortcut.Text;
-      openFileDlg.ShowDialog();
+      if (openFileDlg.ShowDialog() != DialogResult.OK)
+	return;
       String path = openFileDlg.FileName.ToString();
       txtCommand.Text = path;	   
     }

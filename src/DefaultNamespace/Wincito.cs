@@ -385,6 +385,7 @@ namespace DefaultNamespace
 			{
 				if(notifyIcon1 != null)
 					notifyIcon1.Dispose();
+				KH.Dispose();
 
 				if(components != null) 
 				{
@@ -693,7 +694,7 @@ namespace DefaultNamespace
 		/// <returns>Only the command</returns>
 		private string extractCommand(string cmd) {
 			// For plugins everything after the first colon is the argument and is dropped; for
-			// normal shortcuts the autocomplete text "name - value" is cut at the last " - ".
+			// normal shortcuts the autocomplete text "name - value" is cut at the first " - ".
 			// Example: "calc: 2*3" gives "calc:", "ed - notepad.exe" gives "ed".
 			if (isPluginCommand(cmd)) {
 				int colon = cmd.IndexOf(":");
@@ -701,7 +702,7 @@ namespace DefaultNamespace
 					cmd = cmd.Substring(0, colon+1);
 				}
 			} else {
-				int split = cmd.LastIndexOf(" - ");
+				int split = cmd.IndexOf(" - ");
 				if (split != -1) {
 					cmd = cmd.Substring(0, split);
 				}
@@ -731,6 +732,7 @@ namespace DefaultNamespace
 					plugin.StartInfo.WorkingDirectory = pluginsDirName;
 					plugin.Start();
 					result = plugin.StandardOutput.ReadToEnd();
+					plugin.Dispose();
 				} else {
 					System.Diagnostics.Process.Start(cmd);
 				}
@@ -861,6 +863,8 @@ namespace DefaultNamespace
 		private const int HC_ACTION = 0;
 		private const int wpKeyDown = 0x0100;
 		private const int wpKeyUp = 0x0101;
+		private const int wpSysKeyDown = 0x0104;
+		private const int wpSysKeyUp = 0x0105;
 
 
 		struct keybHookStruct
@@ -872,7 +876,7 @@ namespace DefaultNamespace
 			public int dwExtraInfo;
 		}
 
-		[DllImport("user32",EntryPoint="SetWindowsHookExA")]
+		[DllImport("user32",EntryPoint="SetWindowsHookExA",SetLastError=true)]
 		private static extern int SetWindowsHookEx (int idHook, KeyBoardCatcherDelegate lpfn,
 			int hmod, int dwThreadId);
 		
@@ -881,7 +885,7 @@ namespace DefaultNamespace
 		 
 		[DllImport("user32",EntryPoint="CallNextHookEx")]
 		private static extern int CallNextHook (int hHook, int ncode, int wParam, 
-			keybHookStruct lParam);
+			ref keybHookStruct lParam);
 
 		[DllImport("user32")]
 		private static extern int UnhookWindowsHookEx (int hHook);
@@ -943,8 +947,8 @@ namespace DefaultNamespace
 		{
 			//again we only want to pass the message along if
 			//the code is hc_action
-			if (hookcode ==HC_ACTION && ((wparam == wpKeyDown && keyDownHandlers != null)
-					|| (wparam == wpKeyUp && keyUpHandlers != null))) {
+			if (hookcode ==HC_ACTION && (((wparam == wpKeyDown || wparam == wpSysKeyDown) && keyDownHandlers != null)
+					|| ((wparam == wpKeyUp || wparam == wpSysKeyUp) && keyUpHandlers != null))) {
 				try 
 				{
 					//the vkcode is the ascii rep of the key that was pressed
@@ -954,7 +958,7 @@ namespace DefaultNamespace
 					//stuff this into event args alla any .NET keyevent
 					KeyEventArgs e=new KeyEventArgs(ks);
 
-					if (wparam == wpKeyDown) {
+					if (wparam == wpKeyDown || wparam == wpSysKeyDown) {
 						//raise the window keydown event
 						keyDownHandlers(this, e);
 					} else {
@@ -967,7 +971,7 @@ namespace DefaultNamespace
 			}
 
 			//next call
-			return CallNextHook(keybhook, hookcode, wparam, lparam);	
+			return CallNextHook(keybhook, hookcode, wparam, ref lparam);	
 		}
 		public void Dispose()
 		{

@@ -77,6 +77,12 @@ namespace ShellLib
   [  ComImportAttribute(), GuidAttribute("470141A0-5186-11D2-BBB6-0060977B464C"), InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IACList2
   {
+    /// <summary>
+    /// Expand is repeated first, as in IAutoComplete2, so SetOptions and GetOptions land on their own slots.
+    /// </summary>
+    [PreserveSig]
+    int Expand([MarshalAs(UnmanagedType.LPWStr)] string pszExpand);
+
     [PreserveSig]
     int SetOptions(uint dwFlag);
 
