@@ -44,9 +44,9 @@ namespace DefaultNamespace
       this.btnRemove.Click+=new EventHandler(btnRemove_Click);
       // Keys are copied and sorted so the table lists shortcuts alphabetically. Save writes only
       // what the table holds, so commands skipped here are not written back.
-      ArrayList foo = new ArrayList(parent.shortcuts.Keys);
-      foo.Sort();
-      foreach (String cmd in foo)
+      ArrayList sortedKeys = new ArrayList(parent.shortcuts.Keys);
+      sortedKeys.Sort();
+      foreach (String cmd in sortedKeys)
       {
 	if (parent.isPluginCommand(cmd)) // don't list PlugIn commands.
 	  continue;

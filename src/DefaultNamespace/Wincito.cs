@@ -39,7 +39,7 @@ namespace DefaultNamespace
 		//we either accept commands or a command is executed
 		private Boolean inCommandMode = true;
 		//amount of times we have pressed the trigger key
-		private int escapeCount=0;
+		private int hotKeyCount=0;
 		public int curHotKey = -1; //the current key you throw to trigger Wincito, use key hookcode        
 		public bool hitTwice = true; //press the hot key twice to trigger 		
 		//a random quote from the quote file is displayed with the command wincito
@@ -428,7 +428,7 @@ namespace DefaultNamespace
 
 			this.timer1.Interval = 1000;
 			// System.Timers.Timer fires on a pool thread; the synchronizing object marshals
-			// Elapsed onto the form's thread so escapeCount is changed on the UI thread.
+			// Elapsed onto the form's thread so hotKeyCount is changed on the UI thread.
 			this.timer1.SynchronizingObject = this;
 			this.timer1.Elapsed += new System.Timers.ElapsedEventHandler(this.timer1_Elapsed);
 			
@@ -464,7 +464,7 @@ namespace DefaultNamespace
 			// Hiding and leaving command mode here means the first hot key presses open the box
 			// instead of being ignored.
 			if (minimizeOnStart) {
-				escapeCount = 0;
+				hotKeyCount = 0;
 				this.inCommandMode = false;
 				this.Hide();
 			}
@@ -615,7 +615,7 @@ namespace DefaultNamespace
 			{
 				e.Handled=true;
 				Hide(); //hide ourself
-				escapeCount=0;
+				hotKeyCount=0;
 				inCommandMode = false;
 
 				return;
@@ -759,7 +759,7 @@ namespace DefaultNamespace
 		#region Keyboard Hook Events
 
 		private void KH_KeyDown(Object sender, KeyEventArgs e) {
-			// Stopping the timer on every key keeps escapeCount alive while keys keep coming;
+			// Stopping the timer on every key keeps hotKeyCount alive while keys keep coming;
 			// KeyUp restarts it, so presses more than 1000 ms apart reset the count.
 			timer1.Enabled=false;
             
@@ -770,7 +770,7 @@ namespace DefaultNamespace
 			{
 				//keep track of the number of times
 				//we have escaped
-				escapeCount++;
+				hotKeyCount++;
 
 				//do not throw an exception
 				//we should wait for keyup until
@@ -795,7 +795,7 @@ namespace DefaultNamespace
             // In double-press mode the window opens on the key-up after the second counted
             // key-down; in single-press mode it opens on the hot key's own key-up.
             if ((!hitTwice && keyMatches(e.KeyValue))
-				|| escapeCount > 1 ) {
+				|| hotKeyCount > 1 ) {
 				if(inCommandMode == false) {
 					inCommandMode = true;
 
@@ -808,7 +808,7 @@ namespace DefaultNamespace
 	
 					//clear out the current text if there is any
 					txtCommand.Text="";
-					escapeCount=0;
+					hotKeyCount=0;
 					Show();
 				}
 			}
@@ -849,7 +849,7 @@ namespace DefaultNamespace
 		//reset it
 		private void timer1_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
-			escapeCount=0;	
+			hotKeyCount=0;	
 		}
 		#endregion
 	}
