@@ -101,8 +101,7 @@ namespace DefaultNamespace
       openFileDlg.Title = "Select program for shortcut " + txtShortcut.Text;
       if (openFileDlg.ShowDialog() != DialogResult.OK)
 	return;
-      String path = openFileDlg.FileName.ToString();
-      txtCommand.Text = path;	   
+      txtCommand.Text = openFileDlg.FileName;
     }
 
     private void btnCancel_Click(object sender, System.EventArgs e)

@@ -343,7 +343,7 @@ namespace DefaultNamespace
 				StreamReader sr=File.OpenText(fileName);
 				String line=null;
 				char[] split={'='};
-				String[] sline=new String[2];
+				String[] sline;
 				while((line=sr.ReadLine()) != null)
 				{
 					if(line.IndexOf('=') != -1)
@@ -397,9 +397,7 @@ namespace DefaultNamespace
 
 		public static string FromASCIIByteArray(byte[] characters)
 		{
-			ASCIIEncoding encoding = new ASCIIEncoding();
-			string constructedString = encoding.GetString(characters);	
-			return (constructedString);
+			return new ASCIIEncoding().GetString(characters);
 		}
 
 		private void InitComp()
@@ -416,7 +414,7 @@ namespace DefaultNamespace
 
 			this.txtCommand = new System.Windows.Forms.TextBox();
 			this.timer1 = new System.Timers.Timer();
-			((System.ComponentModel.ISupportInitialize)(this.timer1)).BeginInit();
+			this.timer1.BeginInit();
 			this.SuspendLayout();
 
 			this.txtCommand.Location = new System.Drawing.Point(0,0);
@@ -459,7 +457,7 @@ namespace DefaultNamespace
 			this.Resize+=new EventHandler(OnResize);
 			this.TopMost = true;		
 			this.Load+=new EventHandler(this.frmWinCuts_Load);
-			((System.ComponentModel.ISupportInitialize)(this.timer1)).EndInit();
+			this.timer1.EndInit();
 			this.ResumeLayout(false);
 			// Hiding and leaving command mode here means the first hot key presses open the box
 			// instead of being ignored.
@@ -637,11 +635,10 @@ namespace DefaultNamespace
 					Hide(); //hide ourself
 					
 					if (isPluginCommand(exStr)) {
-						string pluginResult = "";
 						// The text after the first colon, trimmed, becomes the plugin's argument
 						// string; an empty argument is still non-null, so exec runs it as a plugin
 						// and captures its output.
-						pluginResult = exec(shortcuts[exStr].ToString(), 
+						string pluginResult = exec(shortcuts[exStr].ToString(), 
 							command.Substring(command.IndexOf(':')+1).Trim());
 						if (pluginResult.Trim().Length > 0) {
 							inCommandMode = true;
