@@ -49,7 +49,7 @@ namespace DefaultNamespace
     private void txtKeyPressed(object src, System.Windows.Forms.KeyEventArgs e)
     {
       e.Handled = true;
-      if (e.KeyValue == 18 /* Alt */)
+      if (e.KeyValue == (int)Keys.Menu /* Alt */)
 	txtKey.Text = "Alt";
       else
 	txtKey.Text = "" + e.KeyData;
@@ -58,7 +58,7 @@ namespace DefaultNamespace
       curHotKey = e.KeyValue;
 
       // This only warns. The Alt choice stays and is saved if the user clicks Save.
-      if (curHotKey == 18 /* Alt */ && chkTwice.Checked)
+      if (curHotKey == (int)Keys.Menu /* Alt */ && chkTwice.Checked)
       {
 	MessageBox.Show("Pressing Alt twice not supported.\nDeselect 'Pres key twice' or choose different key.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
       }

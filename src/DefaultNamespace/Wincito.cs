@@ -203,7 +203,7 @@ namespace DefaultNamespace
 			try {
 				curHotKey = Convert.ToInt32(appSettings["hotKey"]);
 			} catch (FormatException) {
-				curHotKey = 20;
+				curHotKey = (int)Keys.CapsLock;
 				MessageBox.Show("The hot key is not set to a valid value." +
 						"\nIt has been reset to the Caps Lock-key." +
 						"\nTo change it, use the Configure > Hotkey menu." +
@@ -813,8 +813,8 @@ namespace DefaultNamespace
 		}
 
 		/// <summary>
-		/// The hook reports left/right variants of modifier keys, so settings 16, 17 and 18 also
-		/// match both of their variants, for example 160 and 161 for 16.
+		/// The hook reports left/right variants of modifier keys, so the settings ShiftKey, ControlKey
+		/// and Menu also match both of their variants, for example LShiftKey and RShiftKey for ShiftKey.
 		/// </summary>
 		private bool keyMatches(int keyValue) {
 			//test for the supported modifier key codes
@@ -822,18 +822,18 @@ namespace DefaultNamespace
 			//as defined by the external keyboard hook (see
 			//vkCode in the keyboardhook and keyValue passed
 			//around during the next key events.
-			if (curHotKey == 18) { //ALT
-				if (keyValue == 164 || keyValue == 165) {
+			if (curHotKey == (int)Keys.Menu) { //ALT
+				if (keyValue == (int)Keys.LMenu || keyValue == (int)Keys.RMenu) {
 					return true;
 				}
 			}
-			if (curHotKey == 17) { //CTRL
-				if (keyValue == 162 || keyValue == 163) {
+			if (curHotKey == (int)Keys.ControlKey) { //CTRL
+				if (keyValue == (int)Keys.LControlKey || keyValue == (int)Keys.RControlKey) {
 					return true;
 				}
 			}
-			if (curHotKey == 16) { //SHIFT
-				if (keyValue == 160 || keyValue == 161) {
+			if (curHotKey == (int)Keys.ShiftKey) { //SHIFT
+				if (keyValue == (int)Keys.LShiftKey || keyValue == (int)Keys.RShiftKey) {
 					return true;
 				}
 			}
